@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Android.App;
-using Android.Runtime;
 using Android.Views;
 
 
@@ -26,7 +25,6 @@ using AndroidRectF = Android.Graphics.RectF;
 using RectF = System.Drawing.RectangleF;
 using Paint = Android.Graphics.Paint;
 using Android.Util;
-using C1.Android.Viewer.PdfHighlightPanel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Object = Java.Lang.Object;

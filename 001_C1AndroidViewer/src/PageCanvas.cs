@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using Android.Content;
 using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.Runtime;
 using Android.Views;
 using C1.Android.Core;
 using GrapeCity.Documents.Pdf;
