@@ -165,7 +165,7 @@ namespace C1.Android.Viewer
 
         internal void Next()
         {
-            if (activePosIndex < searchCount)
+            if (activePosIndex < searchCount - 1)
             {
                 activePosIndex++;
                 UpdateActivePage();

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The screens share the process's Android context (its display and soft keyboard).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
