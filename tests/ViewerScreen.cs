@@ -38,21 +38,32 @@ namespace Viewer.Tests
             return this;
         }
 
-        /// <summary>The first shown view of the type in the viewer's tree.</summary>
+        /// <summary>The first view of the type in the tree from the view (the viewer), through shown children.</summary>
         public T Find<T>(View from = null) where T : View
         {
             from = from ?? Viewer;
-            if (from is T found && from.Visibility == ViewStates.Visible)
+            if (from is T found)
                 return found;
             if (from is ViewGroup group)
                 for (int i = 0; i < group.ChildCount; i++)
-                    if (Find<T>(group.GetChildAt(i)) is T inner)
+                    if (group.GetChildAt(i).Visibility == ViewStates.Visible && Find<T>(group.GetChildAt(i)) is T inner)
                         return inner;
             return null;
         }
 
         /// <summary>The page label of the main toolbar.</summary>
-        public string PageLabel => Find<TextView>(Find<MainToolBar>()).Text;
+        public string PageLabel => Find<TextView>(Find<ToolbarPanel>().MainToolbar).Text;
+
+        /// <summary>The dark pixels (text) in the screen's area of the first page's lines.</summary>
+        public int FirstPageTextPixels()
+        {
+            int dark = 0;
+            for (int y = 150; y < 500; y += 2)
+                for (int x = 100; x < 700; x += 2)
+                    if (Screen.GetPixel(x, y).R < 100)
+                        dark++;
+            return dark;
+        }
 
         /// <summary>Taps the middle of the view.</summary>
         public void Tap(View view)
