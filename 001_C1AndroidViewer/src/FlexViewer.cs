@@ -578,19 +578,27 @@ namespace C1.Android.Viewer
         {
             if (!_isDisposed && !_isUiFinalized)
             {
+                if (BackgroundColor != null)
+                    ScrollViewer?.SetBackgroundColor(BackgroundColor.Value);
             }
         }
 
         private void OnPageBorderColorPropertyChanged()
         {
+            // The pages are made again, so the page factory prepares them with the new colour.
+            _pagePanel?.Clear();
+            RefreshContent();
         }
 
         private void OnPageBackgroundPropertyChanged()
         {
+            _pagePanel?.Clear();
+            RefreshContent();
         }
 
         private void OnPageSpacingPropertyChanged()
         {
+            Refresh();
         }
 
         private void OnLoadingPageSizePropertyChanged()
@@ -617,6 +625,7 @@ namespace C1.Android.Viewer
 
         private void OnPageAreaPaddingPropertyChanged()
         {
+            Refresh();
         }
 
 
@@ -757,6 +766,7 @@ namespace C1.Android.Viewer
 
         private void InitializeUI()
         {
+            _isUiFinalized = false;
             if (this.IsDesignTime())
             {
                 // At design time a one-page sample document replaces the source, so the designer
@@ -992,6 +1002,9 @@ namespace C1.Android.Viewer
 
             _topPanel?.Dispose();
             _topPanel = null;
+
+            this.RemoveChild(highLightLayer);
+            this.RemoveChild(_popup);
         }
         #endregion
         internal int[] GetCurrentPageNumberInViewport()
