@@ -9,6 +9,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.Content;
 using GrapeCity.Documents.Pdf;
 
+[assembly: ExportRenderer(typeof(C1.Xamarin.Forms.Viewer.FlexViewer), typeof(C1.Xamarin.Forms.Viewer.Platform.Android.FlexViewerRenderer))]
+
 namespace C1.Xamarin.Forms.Viewer.Platform.Android
 {
     /// <summary>

@@ -5,6 +5,8 @@ using C1.Xamarin.Forms.Core.Platform.Android;
 using Android.Content;
 using GrapeCity.Documents.Pdf;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(C1.Xamarin.Forms.Viewer.PageCanvas), typeof(C1.Xamarin.Forms.Viewer.Platform.Android.PageCanvasRenderer))]
+
 namespace C1.Xamarin.Forms.Viewer.Platform.Android
 {
     internal class PageCanvasRenderer : C1ViewRenderer<PageCanvas, C1.Android.Viewer.PageCanvas>

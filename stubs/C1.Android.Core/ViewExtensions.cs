@@ -70,12 +70,12 @@ namespace C1.Android.Core
 
         public static IEnumerable<View> Children(this ViewGroup parent) => Enumerable.Range(0, parent.ChildCount).Select(parent.GetChildAt).ToArray();
 
-        public static void SetBackground(this View view, Color color)
+        public static void SetBackground(this View view, Color? color)
         {
             if (view is C1Border border)
                 border.BackgroundColor = color;
-            else
-                view.SetBackgroundColor(color);
+            else if (color.HasValue)
+                view.SetBackgroundColor(color.Value);
         }
 
         /// <summary>The colour of a view's text and icons; icons take the nearest one set on them or their parents.</summary>
