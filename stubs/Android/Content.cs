@@ -43,8 +43,6 @@ namespace Android.App
             Density = 2,
             ScaledDensity = 2,
             DensityDpi = 320,
-            Xdpi = 320,
-            Ydpi = 320,
         });
     }
 }
@@ -137,8 +135,6 @@ namespace Android.Util
         public float Density { get; set; }
         public float ScaledDensity { get; set; }
         public int DensityDpi { get; set; }
-        public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
     }
 
     /// <summary>The attributes that a layout file gives a view, by attribute id.</summary>
@@ -157,11 +153,11 @@ namespace Android.Util
 
 namespace Android.Views.InputMethods
 {
-    public enum ShowFlags { Implicit = 1, Forced = 2 }
+    public enum ShowFlags { Forced = 2 }
 
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public enum HideSoftInputFlags { NotAlways = 2 }
 
-    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum ImeAction { Search = 3 }
 
     public class InputMethodManager : Java.Lang.Object
     {

@@ -45,7 +45,6 @@ namespace Android.Graphics
         public bool Equals(Color other) => _argb == other._argb;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => (int)_argb;
-        public override string ToString() => "#" + _argb.ToString("x8");
     }
 
     public class RectF : Java.Lang.Object
@@ -197,11 +196,9 @@ namespace Android.Graphics
                 return Native.SaveLayer(new SKRect(left, top, right, bottom), paint);
         }
         public void Restore() => Native.Restore();
-        public int SaveCount => Native.SaveCount;
         public void RestoreToCount(int count) => Native.RestoreToCount(count);
         public void Translate(float dx, float dy) => Native.Translate(dx, dy);
         public void Scale(float sx, float sy) => Native.Scale(sx, sy);
-        public void Concat(Matrix m) => Native.Concat(m.Value);
         public Matrix Matrix => new Matrix { Value = Native.TotalMatrix };
         public void SetMatrix(Matrix m) => Native.SetMatrix(m.Value);
         public bool ClipRect(float left, float top, float right, float bottom) { Native.ClipRect(new SKRect(left, top, right, bottom)); return true; }

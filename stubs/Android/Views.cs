@@ -25,9 +25,9 @@ namespace Android.Views
     public enum LayerType { None = 0, Software = 1, Hardware = 2 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Left = 3, Top = 48, Right = 5, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1, Center = 17, Start = 0x800003, End = 0x800005 }
+    public enum GravityFlags { Left = 3, Top = 48, Right = 5, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1, Center = 17 }
 
-    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+    public enum TextAlignment { Center = 4, ViewStart = 5, ViewEnd = 6 }
 
     public class ViewOutlineProvider : Java.Lang.Object
     {
@@ -73,7 +73,6 @@ namespace Android.Views
         public bool Clickable { get; set; }
         public bool Focusable { get; set; }
         public bool Enabled { get; set; } = true;
-        public bool IsLayoutRequested { get; private set; } = true;
         public ViewOutlineProvider OutlineProvider { get; set; }
         internal Color? Background { get; private set; }
 
@@ -124,10 +123,9 @@ namespace Android.Views
         {
         }
 
+        /// <summary>The screen measures and lays out the whole tree on each pass.</summary>
         public void RequestLayout()
         {
-            IsLayoutRequested = true;
-            Parent?.RequestLayout();
         }
 
         public bool RequestFocus()
@@ -208,7 +206,6 @@ namespace Android.Views
             int oldL = Left, oldT = Top, oldR = Right, oldB = Bottom;
             bool changed = l != oldL || t != oldT || r != oldR || b != oldB;
             Left = l; Top = t; Right = r; Bottom = b;
-            IsLayoutRequested = false;
             try
             {
                 OnLayout(changed, l, t, r, b);

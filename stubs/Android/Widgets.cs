@@ -14,7 +14,7 @@ using SkiaSharp;
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes { Null = 0, ClassText = 1, TextFlagAutoCorrect = 0x8000 }
+    public enum InputTypes { TextFlagAutoCorrect = 0x8000 }
 }
 
 namespace Android.Text.Method
@@ -131,8 +131,6 @@ namespace Android.Widget
         public IKeyListener KeyListener { get; set; }
         public Text.InputTypes InputType { get; set; }
         public ImeAction ImeOptions { get; set; }
-        public bool SingleLine { get; private set; }
-        public Color CurrentTextColor => _textColor;
 
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
@@ -145,7 +143,10 @@ namespace Android.Widget
             RequestLayout();
         }
 
-        public void SetSingleLine(bool singleLine) => SingleLine = singleLine;
+        /// <summary>Text is always drawn on one line here.</summary>
+        public void SetSingleLine(bool singleLine)
+        {
+        }
 
         /// <summary>A fixed width in pixels.</summary>
         public void SetWidth(int pixels) { _width = pixels; RequestLayout(); }
@@ -195,7 +196,7 @@ namespace Android.Widget
                 float innerW = Width - PaddingLeft - PaddingRight, innerH = Height - PaddingTop - PaddingBottom;
                 float x = PaddingLeft, y = PaddingTop;
                 var horizontal = (int)Gravity & 7;
-                if (TextAlignment == TextAlignment.ViewEnd || TextAlignment == TextAlignment.TextEnd || horizontal == (int)GravityFlags.Right)
+                if (TextAlignment == TextAlignment.ViewEnd || horizontal == (int)GravityFlags.Right)
                     x += innerW - textWidth;
                 else if (TextAlignment == TextAlignment.Center || horizontal == (int)GravityFlags.CenterHorizontal)
                     x += (innerW - textWidth) / 2;

@@ -16,15 +16,12 @@ namespace C1.Android.Core
         readonly Action<object, object, object> _onChanging;
         readonly Action<object, object, object> _onChanged;
 
-        internal DependencyProperty(string name, object defaultValue, Action<object, object, object> onChanging, Action<object, object, object> onChanged)
+        internal DependencyProperty(object defaultValue, Action<object, object, object> onChanging, Action<object, object, object> onChanged)
         {
-            Name = name;
             _defaultValue = defaultValue;
             _onChanging = onChanging;
             _onChanged = onChanged;
         }
-
-        public string Name { get; }
 
         public object GetValue(object owner)
         {
@@ -50,7 +47,7 @@ namespace C1.Android.Core
         public static DependencyProperty Register<TOwner, TValue>(string name, TValue defaultValue,
             Action<TOwner, TValue, TValue> onPropertyChanging = null, Action<TOwner, TValue, TValue> onPropertyChanged = null)
         {
-            return new DependencyProperty(name, defaultValue,
+            return new DependencyProperty(defaultValue,
                 onPropertyChanging == null ? null : (Action<object, object, object>)((owner, o, n) => onPropertyChanging((TOwner)owner, (TValue)o, (TValue)n)),
                 onPropertyChanged == null ? null : (Action<object, object, object>)((owner, o, n) => onPropertyChanged((TOwner)owner, (TValue)o, (TValue)n)));
         }

@@ -49,7 +49,6 @@ namespace C1.Android.Core
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
         public static bool operator ==(C1Rect a, C1Rect b) => a.Equals(b);
         public static bool operator !=(C1Rect a, C1Rect b) => !a.Equals(b);
-        public override string ToString() => FormattableString.Invariant($"{X},{Y},{Width},{Height}");
     }
 
     public struct C1Thickness
