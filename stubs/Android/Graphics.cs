@@ -165,7 +165,8 @@ namespace Android.Graphics
                 canvas.Clear(SKColors.Transparent);
                 canvas.Translate(-bounds.Left, -bounds.Top);
                 canvas.Concat(m.Value);
-                canvas.DrawBitmap(source.Native, new SKRect(x, y, x + width, y + height), new SKRect(0, 0, width, height));
+                using (var image = SKImage.FromBitmap(source.Native))
+                    canvas.DrawImage(image, new SKRect(x, y, x + width, y + height), new SKRect(0, 0, width, height), new SKSamplingOptions(SKFilterMode.Linear));
             }
             return new Bitmap(bmp);
         }

@@ -202,7 +202,7 @@ namespace Android.Widget
                     x += (innerW - textWidth) / 2;
                 if (((int)Gravity & 0x70) == (int)GravityFlags.CenterVertical)
                     y += (innerH - font.Spacing) / 2;
-                canvas.Native.DrawText(_text, x, y - font.Metrics.Ascent, font, paint);
+                canvas.Native.DrawText(_text, x, y - font.Metrics.Ascent, SKTextAlign.Left, font, paint);
             }
         }
 

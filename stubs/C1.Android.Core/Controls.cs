@@ -270,7 +270,7 @@ namespace C1.Android.Core
             using (var paint = new SKPaint { Color = this.GetForeground().ToSK(), IsAntialias = true })
             {
                 font.MeasureText(Text ?? string.Empty, out var bounds);
-                canvas.Native.DrawText(Text ?? string.Empty, (Width - bounds.Width) / 2 - bounds.Left, (Height - bounds.Height) / 2 - bounds.Top, font, paint);
+                canvas.Native.DrawText(Text ?? string.Empty, (Width - bounds.Width) / 2 - bounds.Left, (Height - bounds.Height) / 2 - bounds.Top, SKTextAlign.Left, font, paint);
             }
         }
     }

@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Pdf
                         if (findTextParams.WholeWord && (at > 0 && char.IsLetterOrDigit(text[at - 1]) || end < text.Length && char.IsLetterOrDigit(text[end])))
                             continue;
                         var boxes = Enumerable.Range(owner[at], owner[end - 1] - owner[at] + 1).Select(i => letters[i])
-                            .Where(l => !string.IsNullOrWhiteSpace(l.Value)).Select(l => l.GlyphRectangle).ToList();
+                            .Where(l => !string.IsNullOrWhiteSpace(l.Value)).Select(l => l.BoundingBox).ToList();
                         if (boxes.Count == 0)
                             continue;
                         float sx = findTextParams.DpiX / 72f, sy = findTextParams.DpiY / 72f;
