@@ -29,9 +29,11 @@ namespace Viewer.Tests
         }
 
         [Fact]
-        public void WrongPasswordOrNoPdfThrows()
+        public void WrongPasswordNoPdfOrARangePastTheLastPageThrows()
         {
-            var viewer = new ViewerScreen().Viewer;
+            var viewer = new ViewerScreen().Load("sample.pdf").Viewer;
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => viewer.SaveAsPng(Path.Combine(_folder, "p{0}.png"), new OutputRange(2, 4)));
 
             using (var pdf = File.OpenRead(ViewerScreen.Data("protected.pdf")))
                 Assert.ThrowsAny<Exception>(() => viewer.LoadDocument(pdf, "wrong"));
@@ -88,14 +90,6 @@ namespace Viewer.Tests
             using (var fromFile = Image.Load(tiff))
             using (var fromStream = Image.Load(stream.ToArray()))
                 Assert.Equal((3, 3), (fromFile.Frames.Count, fromStream.Frames.Count));
-        }
-
-        [Fact]
-        public void RangePastTheLastPageThrows()
-        {
-            var s = new ViewerScreen().Load("sample.pdf");
-
-            Assert.Throws<ArgumentOutOfRangeException>(() => s.Viewer.SaveAsPng(Path.Combine(_folder, "p{0}.png"), new OutputRange(2, 4)));
         }
 
         [Fact]
