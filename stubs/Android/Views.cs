@@ -85,7 +85,6 @@ namespace Android.Views
                 // A view that is no longer shown loses the focus.
                 if (value != ViewStates.Visible && IsFocused)
                     RootView.SetFocused(null);
-                RequestLayout();
             }
         }
 
@@ -98,14 +97,9 @@ namespace Android.Views
         public void SetPadding(int left, int top, int right, int bottom)
         {
             PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom;
-            RequestLayout();
         }
 
-        public void SetBackgroundColor(Color color)
-        {
-            Background = color;
-            Invalidate();
-        }
+        public void SetBackgroundColor(Color color) => Background = color;
 
         public void SetWillNotDraw(bool willNotDraw)
         {
@@ -119,11 +113,12 @@ namespace Android.Views
         {
         }
 
+        /// <summary>The screen draws the whole tree on each Draw.</summary>
         public void Invalidate()
         {
         }
 
-        /// <summary>The screen measures and lays out the whole tree on each pass.</summary>
+        /// <summary>The screen measures and lays out the whole tree on each Layout.</summary>
         public void RequestLayout()
         {
         }
@@ -305,7 +300,6 @@ namespace Android.Views
         {
             ChildList.Add(child);
             child.Parent = this;
-            RequestLayout();
             if (IsAttachedToWindow)
                 child.DispatchAttachedToWindow();
         }
@@ -315,7 +309,6 @@ namespace Android.Views
             if (!ChildList.Remove(child))
                 return;
             child.Parent = null;
-            RequestLayout();
             child.DispatchDetachedFromWindow();
         }
 

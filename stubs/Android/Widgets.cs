@@ -120,7 +120,6 @@ namespace Android.Widget
             {
                 _text = value ?? string.Empty;
                 SelectionStart = SelectionEnd = _text.Length;
-                RequestLayout();
             }
         }
 
@@ -134,13 +133,12 @@ namespace Android.Widget
 
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
-        public void SetTextColor(Color color) { _textColor = color; Invalidate(); }
+        public void SetTextColor(Color color) => _textColor = color;
 
         public void SetTextSize(ComplexUnitType unit, float size)
         {
             var metrics = Context.Resources.DisplayMetrics;
             _textSize = unit == ComplexUnitType.Px ? size : size * (unit == ComplexUnitType.Sp ? metrics.ScaledDensity : metrics.Density);
-            RequestLayout();
         }
 
         /// <summary>Text is always drawn on one line here.</summary>
@@ -149,7 +147,7 @@ namespace Android.Widget
         }
 
         /// <summary>A fixed width in pixels.</summary>
-        public void SetWidth(int pixels) { _width = pixels; RequestLayout(); }
+        public void SetWidth(int pixels) => _width = pixels;
 
         public void SetTextAlignment(TextAlignment alignment) => TextAlignment = alignment;
 

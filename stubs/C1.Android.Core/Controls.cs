@@ -16,9 +16,6 @@ namespace C1.Android.Core
     {
         View _content;
         C1Thickness _borderThickness;
-        C1Thickness _padding;
-        Color? _backgroundColor;
-        Color? _borderColor;
 
         public C1Border(Context context) : base(context) { }
 
@@ -42,17 +39,9 @@ namespace C1.Android.Core
             }
         }
 
-        public Color? BackgroundColor
-        {
-            get => _backgroundColor;
-            set { _backgroundColor = value; Invalidate(); }
-        }
+        public Color? BackgroundColor { get; set; }
 
-        public Color? BorderColor
-        {
-            get => _borderColor;
-            set { _borderColor = value; Invalidate(); }
-        }
+        public Color? BorderColor { get; set; }
 
         public C1Thickness BorderThickness
         {
@@ -66,19 +55,14 @@ namespace C1.Android.Core
             }
         }
 
-        public C1Thickness Padding
-        {
-            get => _padding;
-            set { _padding = value; RequestLayout(); }
-        }
+        public C1Thickness Padding { get; set; }
 
         internal virtual void OnBorderThicknessChanged()
         {
-            RequestLayout();
         }
 
-        C1Thickness Insets => new C1Thickness(_borderThickness.Left + _padding.Left, _borderThickness.Top + _padding.Top,
-            _borderThickness.Right + _padding.Right, _borderThickness.Bottom + _padding.Bottom);
+        C1Thickness Insets => new C1Thickness(_borderThickness.Left + Padding.Left, _borderThickness.Top + Padding.Top,
+            _borderThickness.Right + Padding.Right, _borderThickness.Bottom + Padding.Bottom);
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
@@ -110,12 +94,12 @@ namespace C1.Android.Core
 
         protected override void OnDraw(Canvas canvas)
         {
-            if (_backgroundColor.HasValue)
-                canvas.DrawColor(_backgroundColor.Value);
+            if (BackgroundColor.HasValue)
+                canvas.DrawColor(BackgroundColor.Value);
             var t = _borderThickness;
-            if (_borderColor.HasValue && (t.Left > 0 || t.Top > 0 || t.Right > 0 || t.Bottom > 0))
+            if (BorderColor.HasValue && (t.Left > 0 || t.Top > 0 || t.Right > 0 || t.Bottom > 0))
             {
-                using (var paint = new Paint { Color = _borderColor.Value })
+                using (var paint = new Paint { Color = BorderColor.Value })
                 {
                     float w = Width, h = Height;
                     canvas.DrawRect(0, 0, w, (float)t.Top, paint);
@@ -222,7 +206,6 @@ namespace C1.Android.Core
         {
             _width = (int)Math.Round(width);
             _height = (int)Math.Round(height);
-            RequestLayout();
         }
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)

@@ -72,7 +72,6 @@ namespace C1.Android.Core
             ZoomFactor = zoom;
             HorizontalOffset = h;
             VerticalOffset = v;
-            Invalidate();
             ViewChanged?.Invoke(this, new C1ScrollViewerViewChangedEventArgs());
             return true;
         }

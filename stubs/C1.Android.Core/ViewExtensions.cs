@@ -85,7 +85,6 @@ namespace C1.Android.Core
                 text.SetTextColor(color);
             else
                 s_foregrounds.AddOrUpdate(view, new StrongBox<Color>(color));
-            view.Invalidate();
         }
 
         internal static Color GetForeground(this View view)
