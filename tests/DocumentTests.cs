@@ -99,6 +99,8 @@ namespace Viewer.Tests
             var events = new List<string>();
             s.Viewer.DocumentSourceChanging += (o, e) => events.Add("changing");
             s.Viewer.DocumentSourceChanged += (o, e) => events.Add("changed");
+            s.Viewer.GotoPageNumber("3");
+            s.Layout();
 
             s.Viewer.CloseDocument();
             s.Layout();

@@ -13,8 +13,11 @@ namespace Viewer.Tests
         [Fact]
         public void ScrollingMovesTheLabelAndMakesAndRecyclesPageViews()
         {
-            var s = new ViewerScreen().Load("ten-pages.pdf");
-            var pitch = s.Viewer.ZoomFactor * (s.Viewer.PageSpacing + s.Viewer.Padding.Top + s.Viewer.LoadingPageSize.Height);
+            var s = new ViewerScreen();
+            s.Viewer.Padding = ThicknessEx.Create(28, 300, 28, 28);
+            s.Load("ten-pages.pdf");
+            // The layout's pitch: the top padding stands above the first page only.
+            var pitch = s.Viewer.ZoomFactor * (s.Viewer.PageSpacing + s.Viewer.LoadingPageSize.Height);
 
             // A swipe that ends with page 4 under the middle of the viewport.
             s.Viewer.ScrollViewer.ChangeView(null, 3.5 * pitch - s.Viewer.ViewportHeight / 2, null, false);
@@ -26,6 +29,10 @@ namespace Viewer.Tests
             Assert.Contains(3, shown);
             Assert.DoesNotContain(0, shown);
             Assert.True(s.Screen.GetPixel(540, 1000).R == 255, "a page is drawn where the viewport is");
+
+            s.Viewer.ScrollViewer.ChangeView(null, 10 * pitch, null, false);
+            s.Layout();
+            Assert.Equal("Page 10 of 10", s.PageLabel);
         }
 
         [Fact]
@@ -48,7 +55,9 @@ namespace Viewer.Tests
         [Fact]
         public void GoToPageTakesTheTypedNumberWithinTheDocument()
         {
-            var s = new ViewerScreen().Load("ten-pages.pdf");
+            var s = new ViewerScreen();
+            s.Viewer.Padding = ThicknessEx.Create(28, 300, 28, 28);
+            s.Load("ten-pages.pdf");
             var label = s.Find<TextView>(s.Find<MainToolBar>());
 
             string GoTo(string typed)
@@ -64,6 +73,10 @@ namespace Viewer.Tests
             }
 
             Assert.Equal("Page 7 of 10", GoTo("a7"));
+            var page7 = s.Find<PagePanel>().Children().Cast<PageView>()
+                .Single(v => v.Alpha > 0 && s.Viewer.DocumentSource.Pages.IndexOf(((PageCanvas)v.Content).DocumentPage) == 6);
+            var scroll = s.Viewer.ScrollViewer;
+            Assert.Equal(s.Viewer.Padding.Top * s.Viewer.ZoomFactor, page7.Top * scroll.ZoomFactor - scroll.VerticalOffset, 1.0);
             Assert.Equal("Page 10 of 10", GoTo("99"));
             Assert.Equal("Page 1 of 10", GoTo("0"));
             s.Viewer.ScrollViewer.ChangeView(null, 5000, null, false);

@@ -897,7 +897,7 @@ namespace C1.Android.Viewer
 
 
 
-                _topPanel.MainToolbar.UpdatePagesLabel();
+                _topPanel.MainToolbar.UpdateState(TotalPageCount > 0);
 
             }
         }
@@ -1012,11 +1012,11 @@ namespace C1.Android.Viewer
             var pageNumbers = new int[2];
 
             double pageNumberStart, pageNumberInPercentageTerms;
-            var heightWithVerticalSpace = PageSpacing + Padding.Top + LoadingPageSize.Height;
-            // The page pitch used to map a scroll offset to a page index is spacing plus top
-            // padding plus the loading page height, all scaled by ZoomFactor. For example, with
-            // spacing 14, padding 14, height 1123 and zoom 0.5 the pitch is 575.5 pixels.
-            var heightWithVerticalSpaceInZoom = ZoomFactor * heightWithVerticalSpace;
+            // The page pitch used to map a scroll offset to a page index is spacing plus the
+            // loading page height, scaled by ZoomFactor; the top padding stands above the first
+            // page only. For example, with spacing 14, height 1123 and zoom 0.5 the pitch is 568.5
+            // pixels.
+            var heightWithVerticalSpaceInZoom = PageHeightWithVerticalSpaceInZoom;
             var inversePHeightWithVP = 1.0 / heightWithVerticalSpaceInZoom;
 
             // When fewer than three pages fit in the viewport, only one page is reported: the page
@@ -1027,7 +1027,7 @@ namespace C1.Android.Viewer
                 pageNumberInPercentageTerms = ScrollViewer.VerticalOffset + (ViewportHeight * 0.5);
                 // The offset is converted to a zero-based page index by multiplying with the
                 // inverse pitch and truncating, then shifted to be one-based. With an offset of
-                // 1000, a viewport of 800 and a pitch of 575.5, (1000 + 400) / 575.5 gives 2.43,
+                // 1000, a viewport of 800 and a pitch of 568.5, (1000 + 400) / 568.5 gives 2.46,
                 // so page 3 is reported.
                 pageNumbers[0] = (int)(pageNumberInPercentageTerms * inversePHeightWithVP) + 1;
                 pageNumbers[1] = 0;
@@ -1079,11 +1079,7 @@ namespace C1.Android.Viewer
                 {
                     pn = cnt;
                 }
-                // This pitch uses the spacing twice and applies the zoom only to the page height.
-                // It is not the same formula as the one in GetCurrentPageNumberInViewport, so page
-                // positions computed here and there can drift apart as the zoom changes.
-                var heightWithVerticalSpace = PageSpacing * 2 + Padding.Top + LoadingPageSize.Height * ZoomFactor;
-                var scrollHeight = heightWithVerticalSpace * (pn - 1);
+                var scrollHeight = PageHeightWithVerticalSpaceInZoom * (pn - 1);
 
                 ScrollViewer.ChangeView(null, scrollHeight, null, true);
             }
