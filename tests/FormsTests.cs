@@ -51,13 +51,14 @@ namespace Viewer.Tests
             var pages = s.Find<PagePanel>().Children().Cast<PageView>().ToList();
             var content = Assert.IsType<PageCanvasRenderer>(pages[0].Content);
             Assert.Same(renderer.Control, content.Control._flexViewer);
+            // Forms lengths are in dips: 40 is 80 px on the density-2 screen.
             var scale = renderer.Control.PageWidthSmartScale;
-            Assert.Equal(40 * scale, pages[1].Top - pages[0].Bottom, 1.0);
+            Assert.Equal(80 * scale, pages[1].Top - pages[0].Bottom, 1.0);
 
             xviewer.PageSpacing = 80;
             s.Layout();
             pages = s.Find<PagePanel>().Children().Cast<PageView>().OrderBy(p => p.Top).ToList();
-            Assert.Equal(80 * scale, pages[1].Top - pages[0].Bottom, 1.0);
+            Assert.Equal(160 * scale, pages[1].Top - pages[0].Bottom, 1.0);
 
             Assert.Equal(3, xviewer.SearchText("fox", false, false, false));
 
@@ -110,12 +111,12 @@ namespace Viewer.Tests
             var (s, renderer) = Show(xviewer);
             var native = renderer.Control;
 
-            Assert.Equal((ColorEx.LightGray, ThicknessEx.Create(14)), (native.BackgroundColor, native.Padding));
+            Assert.Equal((ColorEx.LightGray, ThicknessEx.Create(28)), (native.BackgroundColor, native.Padding));
             xviewer.Padding = new Thickness(1, 2, 3, 4);
             xviewer.BackgroundColor = Xamarin.Forms.Color.Blue;
             xviewer.PageBorderColor = Xamarin.Forms.Color.Red;
 
-            Assert.Equal(ThicknessEx.Create(1, 2, 3, 4), native.Padding);
+            Assert.Equal(ThicknessEx.Create(2, 4, 6, 8), native.Padding);
             Assert.Equal(new Android.Graphics.Color(0, 0, 255), native.BackgroundColor);
             Assert.Equal(new Android.Graphics.Color(255, 0, 0), native.PageBorderColor);
             Assert.Same(xviewer.DocumentSource, native.DocumentSource);

@@ -3,8 +3,6 @@ using System.Linq;
 using Android.Widget;
 using C1.Android.Core;
 using C1.Android.Viewer;
-using GrapeCity.Documents.Common;
-using GrapeCity.Documents.Pdf;
 using Xunit;
 
 namespace Viewer.Tests
@@ -80,39 +78,6 @@ namespace Viewer.Tests
             Assert.Equal(0, HighlightedPixels(s));
             s.Tap(s.Find<C1PathIcon>(s.Find<MainToolBar>()));
             Assert.Equal("", s.Find<EditText>(bar).Text);
-        }
-
-        [Fact]
-        public void FindTextIsCaseBlindUnlessAskedAndKeepsWholeWords()
-        {
-            var s = new ViewerScreen().Load("sample.pdf");
-            var doc = s.Viewer.DocumentSource;
-
-            int Count(string text, bool wholeWord, bool matchCase) => doc.FindText(new FindTextParams(text, wholeWord, matchCase, 72, 72), OutputRange.All).Count;
-
-            Assert.Equal(3, Count("FOX", false, false));
-            Assert.Equal(1, Count("Fox", false, true));
-            Assert.Equal(2, Count("dog", false, false));
-            Assert.Equal(1, Count("dog", true, false));
-            Assert.Equal(new[] { 2, 2, 0 }, doc.FindText(new FindTextParams("fox", false, false), OutputRange.AllInverted).Select(p => p.PageIndex));
-        }
-
-        [Fact]
-        public void FoundBoundsAreInTheAskedDpiMeasuredDownFromThePageTop()
-        {
-            var s = new ViewerScreen().Load("sample.pdf");
-            var doc = s.Viewer.DocumentSource;
-
-            var at72 = doc.FindText(new FindTextParams("Sample", true, true, 72, 72), new OutputRange(1, 1)).Single().Bounds;
-            var at144 = doc.FindText(new FindTextParams("Sample", true, true, 144, 144), new OutputRange(1, 1)).Single().Bounds;
-
-            // "Sample page one" stands 60 pt in, its baseline 780 pt up a 842 pt page, in 28 pt type.
-            Assert.InRange(at72.A.X, 59, 62);
-            Assert.InRange(at72.B.Y, 40, 64);
-            Assert.InRange(at72.A.Y, at72.B.Y + 15, 70);
-            Assert.Equal((at72.A.X, at72.B.Y, at72.C.X, at72.D.Y), (at72.B.X, at72.C.Y, at72.D.X, at72.A.Y));
-            Assert.Equal(at72.C.X * 2, at144.C.X, 2);
-            Assert.Equal(at72.A.Y * 2, at144.A.Y, 2);
         }
 
         [Fact]

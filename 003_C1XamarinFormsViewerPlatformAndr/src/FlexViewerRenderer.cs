@@ -51,12 +51,12 @@ namespace C1.Xamarin.Forms.Viewer.Platform.Android
         protected override void InitializeNativeElement()
         {
             this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.PaddingProperty, XElement, x => x.Padding,
-            new DelegateConverter(value => new C1Thickness(((Thickness)value).Left, ((Thickness)value).Top, ((Thickness)value).Right, ((Thickness)value).Bottom)));
+            new DelegateConverter(value => new C1Thickness(ConvertLength(((Thickness)value).Left), ConvertLength(((Thickness)value).Top), ConvertLength(((Thickness)value).Right), ConvertLength(((Thickness)value).Bottom))));
 
             this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.BackgroundColorProperty, XElement, x => x.BackgroundColor, new DelegateConverter(value => XColor.ToNative((global::Xamarin.Forms.Color)value)));
             this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.PageBorderColorProperty, XElement, x => x.PageBorderColor, new DelegateConverter(value => XColor.ToNative((global::Xamarin.Forms.Color)value)));
 
-            this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.PageSpacingProperty, XElement, x => x.PageSpacing);
+            this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.PageSpacingProperty, XElement, x => x.PageSpacing, new DelegateConverter(value => ConvertLength((double)value)));
 
             this.NElement.SetBinding<FlexViewer>(C1.Android.Viewer.FlexViewer.DocumentSourceProperty, XElement, x => x.DocumentSource);
 
