@@ -74,8 +74,8 @@ namespace C1.Android.Viewer
             var matrix = new global::Android.Graphics.Matrix();
 
             var mArr = new float[9];
-            mArr[0] = m.M11; mArr[1] = m.M12; mArr[2] = m.M31;
-            mArr[3] = m.M21; mArr[4] = m.M22; mArr[5] = m.M32;
+            mArr[0] = m.M11; mArr[1] = m.M21; mArr[2] = m.M31;
+            mArr[3] = m.M12; mArr[4] = m.M22; mArr[5] = m.M32;
             mArr[6] = 0; mArr[7] = 0; mArr[8] = 1;
 
             matrix.SetValues(mArr);
@@ -90,7 +90,7 @@ namespace C1.Android.Viewer
 
             // Reads back the same slots ToNativeMatrix writes, so the round trip keeps all six
             // affine entries. Any perspective values in slots 6 to 8 are dropped.
-            var matrix = new Matrix3x2(arr[0], arr[1], arr[3], arr[4], arr[2], arr[5]);
+            var matrix = new Matrix3x2(arr[0], arr[3], arr[1], arr[4], arr[2], arr[5]);
 
             return matrix;
         }

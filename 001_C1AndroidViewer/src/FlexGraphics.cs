@@ -57,9 +57,9 @@ namespace C1.Android.Viewer
                     path.MoveTo(Start.X, Start.Y);
                     foreach (var segment in this)
                         segment.AddPaths(path);
-                    // Every figure is closed on conversion, whatever FigureEnd says, so open
-                    // stroked figures also get a closing line.
-                    path.Close();
+                    // Only a closed figure gets a closing line.
+                    if (FigureEnd == FigureEnd.Closed)
+                        path.Close();
                     return path;
                 }
 
@@ -203,7 +203,8 @@ namespace C1.Android.Viewer
                             _path.AddPath(figPath);
                         }
                     }
-                    _path.Close();
+                    if (Last.FigureEnd == FigureEnd.Closed)
+                        _path.Close();
                 }
 
                 if (_path != null)
@@ -357,7 +358,7 @@ namespace C1.Android.Viewer
 
                 // Tangent length factor for a cubic approximating a circular arc of angle incr,
                 // that is (4/3)·tan(incr/4); for a quarter turn this is about 0.5523.
-                double a = ((4d / 3d) * Math.Sin(incr / 4) * Math.Sin(incr / 4)) / Math.Sin(incr / 2);
+                double a = ((8d / 3d) * Math.Sin(incr / 4) * Math.Sin(incr / 4)) / Math.Sin(incr / 2);
 
                 double x0 = sp.X;
                 double y0 = sp.Y;
