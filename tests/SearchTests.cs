@@ -9,15 +9,15 @@ namespace Viewer.Tests
 {
     public class SearchTests
     {
-        /// <summary>Pixels of the screen tinted by a search highlight.</summary>
-        static int HighlightedPixels(ViewerScreen s)
+        /// <summary>Pixels of the screen tinted by a search highlight: the active match's orange, the other matches' red, or either.</summary>
+        static int HighlightedPixels(ViewerScreen s, bool? active = null)
         {
             int count = 0;
             for (int y = 90; y < 1920; y += 3)
                 for (int x = 0; x < 1080; x += 3)
                 {
                     var c = s.Screen.GetPixel(x, y);
-                    if (c.R > 240 && c.G > 100 && c.G < 220 && c.B < 180)
+                    if (c.R > 240 && c.G > 100 && c.G < 220 && c.B < 180 && (active == null || (c.G > 180) == active))
                         count++;
                 }
             return count;
@@ -46,7 +46,8 @@ namespace Viewer.Tests
             Assert.NotEqual(keyboard, s.Screen.SoftKeyboardShown);
 
             Search(s, "fox");
-            Assert.True(HighlightedPixels(s) > 50);
+            Assert.True(HighlightedPixels(s, active: true) > 50); // the one match on page 1 is the active one
+            Assert.Equal(0, HighlightedPixels(s, active: false));
             var buttons = bar.Children().OfType<C1ToggleButton>().Where(b => b.IsVisible()).ToList();
             Assert.Equal(3, buttons.Count); // close, previous, next
             var (previous, next) = (buttons[1], buttons[2]);

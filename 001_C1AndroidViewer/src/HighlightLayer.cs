@@ -91,7 +91,7 @@ namespace C1.Android.Viewer
                                 // activePage is dereferenced here. It is set whenever
                                 // StartSearchText finds at least one result, which is the only way
                                 // a page result can exist.
-                                var highlightBlocks = this._flexViewer.highlightManager.GetHighlightBlocks(findPosition.positions, matchHighlight, activeHighlight,
+                                var highlightBlocks = this._flexViewer.highlightManager.GetHighlightBlocks(findPosition.positions, activeHighlight, matchHighlight,
                                     rect, flexGraphics.GetPageCanvasSize(), flexGraphics.ratioX, flexGraphics.ratioY,
                                     this._flexViewer.searchManager.activePage.pageIndex, this._flexViewer.searchManager.activePositionPageIndex);
 
