@@ -51,9 +51,9 @@ namespace C1.Android.Viewer
             _searchBox.SetBackground(ColorEx.White);
             _searchBox.SetPadding(5,5,5,5); 
             _searchBox.EditorAction += _searchBox_EditorAction;
-            // Only the auto-correct flag is set, with no text class; ImeAction.Search makes the
-            // keyboard's action key raise EditorAction, which starts the search.
-            _searchBox.InputType = global::Android.Text.InputTypes.TextFlagAutoCorrect; 
+            // Plain text with auto-correct; ImeAction.Search makes the keyboard's action key raise
+            // EditorAction, which starts the search.
+            _searchBox.InputType = global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextFlagAutoCorrect; 
             _searchBox.ImeOptions = ImeAction.Search;
 
             _nextButton.SetBackground(ColorEx.Transparent); 

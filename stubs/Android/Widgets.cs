@@ -14,7 +14,7 @@ using SkiaSharp;
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes { TextFlagAutoCorrect = 0x8000 }
+    public enum InputTypes { ClassText = 1, TextFlagAutoCorrect = 0x8000 }
 }
 
 namespace Android.Text.Method
