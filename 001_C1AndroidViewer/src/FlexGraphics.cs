@@ -281,8 +281,8 @@ namespace C1.Android.Viewer
 
                 double rx = arcSegment.Size.Width;
                 double ry = arcSegment.Size.Height;
-                // When both radii are zero the arc becomes a straight line.
-                if (rx <= 0 && ry <= 0)
+                // When either radius is zero the arc becomes a straight line.
+                if (rx <= 0 || ry <= 0)
                 {
                     cs.Add(new LineSegment() { EndPoint = ep });
                     return;
@@ -725,9 +725,14 @@ namespace C1.Android.Viewer
                 }
             }
 
-            // Clears the clip completely instead of going back to the region below; nested clips
-            // are not restored.
-            renderEngine.SetClipRect(null);
+            // Goes back to the region below, or to no clip when none is left.
+            if (this._clipStack.Count > 0)
+            {
+                var rect = this._clipStack[this._clipStack.Count - 1].Path.GetBounds(_transform);
+                renderEngine.SetClipRect(new C1.Android.Core.C1Rect(rect.X, rect.Y, rect.Width, rect.Height));
+            }
+            else
+                renderEngine.SetClipRect(null);
         }
 
         protected override void InternalSetClip(IClipRegion clipRegion)
@@ -758,9 +763,8 @@ namespace C1.Android.Viewer
             renderEngine.SaveState();
             renderEngine.SetStrokeThickness(0);
 
-            // Starts at black, so a first block with black highlight color keeps the fill that the
-            // render engine already has.
-            var prevColor = Color.Black;
+            // Starts with no color, so the first block always sets the fill.
+            Color? prevColor = null;
             for (int i = 0; i < blocks.Count; i++)
             {
                 var block = blocks[i];

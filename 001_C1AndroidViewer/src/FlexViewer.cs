@@ -672,8 +672,11 @@ namespace C1.Android.Viewer
                 var sizeH = MeasureSpec.GetSize(heightMeasureSpec);
 
                 // The zoom is updated from the measured size before the children are measured, so
-                // the pages are measured at the page-width fit scale for this size.
+                // the pages are measured at the page-width fit scale for this size. Like the layout
+                // pass, this zoom change neither refreshes again nor shows the zoom popup.
+                _performingLayout = true;
                 UpdateZoomFactor(new C1Size(sizeW, sizeH));
+                _performingLayout = false;
 
                 _border.Measure(widthMeasureSpec, heightMeasureSpec);
 

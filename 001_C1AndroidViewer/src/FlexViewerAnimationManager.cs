@@ -38,6 +38,7 @@ namespace C1.Android.Viewer
         /// </summary>
         private async void TriggerAnimations(int delayMilliseconds)
         {
+            var acquired = false;
             try
             {
                 await _flexViewer.WaitScrollLayoutUpdatedAsync();
@@ -45,6 +46,7 @@ namespace C1.Android.Viewer
                 // Held across the delay and the whole animation, so a second trigger waits until
                 // this run ends.
                 await _animationsSemaphore.WaitAsync();
+                acquired = true;
 
                 if (_animations.Count > 0)
                 {
@@ -68,7 +70,8 @@ namespace C1.Android.Viewer
             finally
             {
                 _animationCTS = null;
-                _animationsSemaphore.Release();
+                if (acquired)
+                    _animationsSemaphore.Release();
             }
         }
 

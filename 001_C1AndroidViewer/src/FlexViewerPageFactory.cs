@@ -199,9 +199,9 @@ namespace C1.Android.Viewer
             double spacing = flexViewer.PageSpacing * zoom;
             var padding = flexViewer.Padding;
 
-            // Centers the page horizontally and shifts it by the difference between left and right
-            // padding.
-            double dx = padding.Left - padding.Right;
+            // Centers the page horizontally in the padded area: half the difference between the
+            // left and right padding, scaled.
+            double dx = (padding.Left - padding.Right) * zoom / 2;
 
             double x = (availableSize.Width - pageView.TargetWidth) / 2 + dx;
             double y = padding.Top * zoom;

@@ -390,8 +390,8 @@ namespace C1.Android.Viewer
             if (Count == 0) return false;
 
             if (StartPage <= start)
-                return EndPage > start;
-            return EndPage < end;
+                return EndPage >= start;
+            return StartPage <= end;
         }
 
         internal PagePanelDisplayRange Intersects(int start, int end)

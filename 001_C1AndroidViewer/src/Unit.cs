@@ -190,7 +190,7 @@ namespace C1.Android.Viewer
             if (string.IsNullOrEmpty(s))
                 return false;
 
-            s = s.ToLower();
+            s = s.ToLowerInvariant();
             return s_StringToUnit.TryGetValue(s, out value);
         }
 
