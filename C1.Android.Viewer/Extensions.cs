@@ -59,7 +59,7 @@ namespace C1.Android.Viewer
             double[] output = new double[inputArray.Length];
             for (int i = 0; i < inputArray.Length; i++)
             {
-                output[i] = (double)inputArray[i];
+                output[i] = inputArray[i];
             }
 
             return output;
@@ -90,9 +90,7 @@ namespace C1.Android.Viewer
 
             // Reads back the same slots ToNativeMatrix writes, so the round trip keeps all six
             // affine entries. Any perspective values in slots 6 to 8 are dropped.
-            var matrix = new Matrix3x2(arr[0], arr[3], arr[1], arr[4], arr[2], arr[5]);
-
-            return matrix;
+            return new Matrix3x2(arr[0], arr[3], arr[1], arr[4], arr[2], arr[5]);
         }
     }
 }

@@ -215,8 +215,7 @@ namespace C1.Android.Viewer
 
             public void Draw(FlexGraphics graphics, global::Android.Graphics.Paint.Style paintStyle)
             {
-                var flexGraphics = graphics as FlexGraphics;
-                var renderEngine = flexGraphics.renderEngine;
+                var renderEngine = graphics.renderEngine;
 
                 if (Count == 0)
                     return;

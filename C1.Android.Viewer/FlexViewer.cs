@@ -39,7 +39,7 @@ namespace C1.Android.Viewer
     {
         private static readonly C1Thickness DEFAULT_PAGES_AREA_PADDING = ThicknessEx.Create(global::Android.App.Application.Context.ConvertDipsToPixels(14));
         private static readonly double DEFAULT_PAGE_SPACING = Application.Context.ConvertDipsToPixels(14);
-        private static readonly C1Size DEFAULT_LOADING_PAGE_SIZE = new C1Size((double)global::Android.App.Application.Context.ConvertDipsToPixels(794), (double)global::Android.App.Application.Context.ConvertDipsToPixels(1123));
+        private static readonly C1Size DEFAULT_LOADING_PAGE_SIZE = new C1Size(global::Android.App.Application.Context.ConvertDipsToPixels(794), global::Android.App.Application.Context.ConvertDipsToPixels(1123));
         private static readonly double DEFAULT_ZOOM_FACTOR = 1.0;
         const string ValidLicense = "YOUR_LICENSE_KEY";
         const string EvalutionLicense = "YOUR_EVALUATION_LICENSE_KEY";
@@ -344,7 +344,7 @@ namespace C1.Android.Viewer
                 onPropertyChanged:
                     (fv, o, n) =>
                     {
-                        ((FlexViewer)fv).OnBorderColorPropertyChanged();
+                        fv.OnBorderColorPropertyChanged();
                     });
 
         internal double BorderWidth
@@ -360,7 +360,7 @@ namespace C1.Android.Viewer
                 onPropertyChanged:
                     (fv, o, n) =>
                     {
-                        ((FlexViewer)fv).OnBorderWidthPropertyChanged();
+                        fv.OnBorderWidthPropertyChanged();
                     });
 
         internal GcPdfDocument DocumentSource
@@ -372,7 +372,7 @@ namespace C1.Android.Viewer
         internal static readonly DependencyProperty DocumentSourceProperty =
             DependencyPropertyEx.Register<FlexViewer, GcPdfDocument>(
                 nameof(DocumentSource),
-                (GcPdfDocument)null,
+                null,
                 onPropertyChanging: null,
                 onPropertyChanged: null);
 
@@ -661,13 +661,11 @@ namespace C1.Android.Viewer
         {
             if (_popup != null)
             {
-                _popup.Measure((int)widthMeasureSpec, (int)heightMeasureSpec);
+                _popup.Measure(widthMeasureSpec, heightMeasureSpec);
             }
 
             if (_border != null)
             {
-                var modeW = MeasureSpec.GetMode(widthMeasureSpec);
-                var modeH = MeasureSpec.GetMode(heightMeasureSpec);
                 var sizeW = MeasureSpec.GetSize(widthMeasureSpec);
                 var sizeH = MeasureSpec.GetSize(heightMeasureSpec);
 
@@ -1019,8 +1017,7 @@ namespace C1.Android.Viewer
             // loading page height, scaled by ZoomFactor; the top padding stands above the first
             // page only. For example, with spacing 14, height 1123 and zoom 0.5 the pitch is 568.5
             // pixels.
-            var heightWithVerticalSpaceInZoom = PageHeightWithVerticalSpaceInZoom;
-            var inversePHeightWithVP = 1.0 / heightWithVerticalSpaceInZoom;
+            var inversePHeightWithVP = 1.0 / PageHeightWithVerticalSpaceInZoom;
 
             // When fewer than three pages fit in the viewport, only one page is reported: the page
             // under the vertical centre of the viewport. Index 1 is then set to 0, which selects

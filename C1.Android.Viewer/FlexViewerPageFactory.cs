@@ -68,8 +68,7 @@ namespace C1.Android.Viewer
 
         public virtual View CreatePageContent(object pageContentType, int pageIndex)
         {
-            var pageCanvas = new PageCanvas(FlexViewer.Context) { _flexViewer = FlexViewer };
-            return pageCanvas;
+            return new PageCanvas(FlexViewer.Context) { _flexViewer = FlexViewer };
         }
 
         public virtual void BindPageContent(View pageContent, int pageIndex)
@@ -98,7 +97,6 @@ namespace C1.Android.Viewer
 
         internal int GetPageAtPosition(double position, bool floor)
         {
-            var flexViewer = FlexViewer;
             var pageCount = this.PageCount;
             var thumbnailSize = DefaultPageHeight;
             // A first guess from uniform heights, clamped to [0, pageCount], so a negative or
@@ -150,7 +148,6 @@ namespace C1.Android.Viewer
         /// </summary>
         public double GetPageOffset(int fromPage, int toPage)
         {
-            FlexViewer fv = FlexViewer;
             var pageHeight = DefaultPageHeight;
             if (fromPage <= toPage)
                 return (toPage - fromPage) * pageHeight;
@@ -195,8 +192,6 @@ namespace C1.Android.Viewer
         {
             FlexViewer flexViewer = FlexViewer;
             double zoom = flexViewer.PageWidthSmartScale;
-            double scale = flexViewer.ZoomFactor;
-            double spacing = flexViewer.PageSpacing * zoom;
             var padding = flexViewer.Padding;
 
             // Centers the page horizontally in the padded area: half the difference between the

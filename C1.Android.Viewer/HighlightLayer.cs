@@ -45,8 +45,7 @@ namespace C1.Android.Viewer
 
         void Draw(C1Size arrangedSize, Canvas canvas)
         {
-			var arrangedSize1 = arrangedSize;
-            if (arrangedSize1.Height == 0 || arrangedSize1.Width == 0)
+            if (arrangedSize.Height == 0 || arrangedSize.Width == 0)
                 return;
             // The render engine is created once. After that, only the canvas is rebound on each
             // draw, because Android passes a canvas per OnDraw.
@@ -82,8 +81,8 @@ namespace C1.Android.Viewer
                     matchHighlight.ForeColor = System.Drawing.Color.Transparent;
                         // Only the pages in the viewport are queried, so drawing cost follows what
                         // is visible rather than the total number of matches.
-                        var pagesInViewport1 = this._flexViewer.PageFactory.GetPagesInViewport(this._flexViewer.ViewPort);
-                        for (int pageIndex = pagesInViewport1.StartPage; pageIndex <= pagesInViewport1.EndPage; pageIndex++)
+                        var pagesInViewport = this._flexViewer.PageFactory.GetPagesInViewport(this._flexViewer.ViewPort);
+                        for (int pageIndex = pagesInViewport.StartPage; pageIndex <= pagesInViewport.EndPage; pageIndex++)
                         {
                             var findPosition = this._flexViewer.searchManager.GetPageSearchResult(pageIndex);
                             if (findPosition != null)
@@ -98,7 +97,6 @@ namespace C1.Android.Viewer
                                 if (highlightBlocks != null && highlightBlocks.Count > 0)
                                 {
                                     flexGraphics.DrawHighlightBlocks(highlightBlocks);
-                                    highlightBlocks = null;
                                 }
                             }
                         }

@@ -25,7 +25,6 @@ namespace C1.Android.Viewer
            System.Collections.Generic.List<GrapeCity.Documents.Pdf.FoundPosition> positions, HighlightAttrs activeHighlight, HighlightAttrs matchHighlight,
            RectangleF highLightCanvasSize, RectangleF pageCanvasSize, double ratioX, double ratioY, int activePageIndex, int activeIndex = 0)
         {
-            var pageSpacing = this._flexViewer.PageSpacing;
             var scale = this._flexViewer.ScrollViewer.ZoomFactor;
             var pageHeightWithVerticalSpace = this._flexViewer.PageHeightWithVerticalSpaceInZoom;
             // At zoom 1 or below, pages are centred across the canvas. For example, canvas 1000,

@@ -83,9 +83,8 @@ namespace C1.Android.Viewer
 
         void Draw(C1.Android.Core.C1Size arrangedSize, global::Android.Graphics.Canvas canvas)
         {
-            var size = arrangedSize;
             // A zero-sized view or no page draws nothing, and no render engine is created yet.
-            if (size.Height == 0 || size.Width == 0 || DocumentPage == null)
+            if (arrangedSize.Height == 0 || arrangedSize.Width == 0 || DocumentPage == null)
                 return;
 
             // One RenderEngine serves as both engine and helper. It is made on first draw and then

@@ -102,15 +102,6 @@ namespace C1.Android.Viewer
 
         void LayoutInternal()
         {
-            var ctl = _flexViewerBase; 
-            int cellCount = 0;
-
-            var scale = ctl.PageWidthSmartScale;
-            var pageSpacing = ctl.PageSpacing * scale; 
-
-            var padding = ctl.Padding;
-            var horizontalPadding = padding.Left - padding.Right;
-             
             foreach (PageView cell in this.Children())
             {
                 var cellHolder = cell.Holder; 
@@ -122,8 +113,6 @@ namespace C1.Android.Viewer
                 }
                  
                 cell.Arrange(cellHolder.Position);
-
-                cellCount++;
             }
         }
 

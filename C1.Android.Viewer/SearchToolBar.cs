@@ -168,7 +168,7 @@ namespace C1.Android.Viewer
         C1Size GetIntrinsicContentSize(C1Size availableSize)
         {
             var childSize = new C1Size(double.PositiveInfinity, double.PositiveInfinity);
-            var closeButtonDesiredSize = _btnClose.GetMeasureSize(childSize); 
+            _btnClose.GetMeasureSize(childSize); 
             var preButtonDesiredSize = _previousButton.GetMeasureSize(childSize); 
             var nextButtonDesiredSize = _nextButton.GetMeasureSize(childSize);  
             var searchBoxDesiredSize = _searchBox.GetMeasureSize(childSize);

@@ -298,8 +298,6 @@ namespace C1.Android.Viewer
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             // 剥取尺寸信息. 
-            var mW = MeasureSpec.GetMode(widthMeasureSpec);
-            var mH = MeasureSpec.GetMode(heightMeasureSpec);
             var wSize = MeasureSpec.GetSize(widthMeasureSpec);
             var hSize = MeasureSpec.GetSize(heightMeasureSpec);
 

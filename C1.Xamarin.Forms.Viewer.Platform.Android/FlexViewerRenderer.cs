@@ -215,9 +215,7 @@ namespace C1.Xamarin.Forms.Viewer.Platform.Android
 
         private global::Android.Views.View GetNativeElement(global::Xamarin.Forms.View view, global::Xamarin.Forms.Platform.Android.IVisualElementRenderer parent)
         {
-            var element = view.ToNative(parent);
-
-            return element; 
+            return view.ToNative(parent);
         }
 
         #endregion

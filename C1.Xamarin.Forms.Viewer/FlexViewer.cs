@@ -378,7 +378,6 @@ namespace C1.Xamarin.Forms.Viewer
 
         private void UpdateZoomFactor(Size availableSize)
         {
-            Thickness padding = this.Padding;
         }
 
         #endregion
