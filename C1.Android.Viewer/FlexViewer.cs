@@ -1115,14 +1115,14 @@ namespace C1.Android.Viewer
             // This relies on a search having already run: searchManager, its active page and
             // flexGraphics must all be set, or this line throws.
             var curSearchPosition = searchManager.activePage.positions[searchManager.activePositionPageIndex];
-            var _pageHeightWithVerticalSpaceInZoom = PageHeightWithVerticalSpaceInZoom * curSearchPosition.PageIndex;
+            var pageTop = PageHeightWithVerticalSpaceInZoom * curSearchPosition.PageIndex;
             double scrlHgt;
             // The target is the bottom y of the match in page units, scaled to screen units by the
             // graphics ratio and the scroll zoom, plus the top offset of the page area. The
             // function then scrolls up by one page spacing so the match is not flush with the top
             // edge.
             double offsetHeight = curSearchPosition.Bounds.B.Y * flexGraphics.ratioY * ScrollViewer.ZoomFactor + PageAreaPaddingTopInZoom;
-            scrlHgt = _pageHeightWithVerticalSpaceInZoom + offsetHeight;
+            scrlHgt = pageTop + offsetHeight;
 
             ScrollViewer.ChangeView(null, scrlHgt - PageSpacing, null, true);
         }

@@ -98,10 +98,10 @@ namespace C1.Android.Viewer
         internal int GetPageAtPosition(double position, bool floor)
         {
             var pageCount = this.PageCount;
-            var thumbnailSize = DefaultPageHeight;
+            var defaultPageHeight = DefaultPageHeight;
             // A first guess from uniform heights, clamped to [0, pageCount], so a negative or
             // overlong position still starts the scan inside the document.
-            int pageIndex = Core.MathEx.Between(0, pageCount, (int)Math.Floor(position / thumbnailSize), true);
+            int pageIndex = Core.MathEx.Between(0, pageCount, (int)Math.Floor(position / defaultPageHeight), true);
 
             // page panel
             // Find the first page ends after the position.
@@ -112,7 +112,7 @@ namespace C1.Android.Viewer
                 // otherwise it returns the index after the page that ends at or past it.
                 for (int i = pageIndex; i < pageCount; i++)
                 {
-                    var pageHeight = thumbnailSize;
+                    var pageHeight = defaultPageHeight;
                     if (floor && pageTop + pageHeight >= position)
                         return i;
 
@@ -130,7 +130,7 @@ namespace C1.Android.Viewer
                 // the first page.
                 for (int i = pageIndex; i > 1; i--)
                 {
-                    var pageHeight = thumbnailSize;
+                    var pageHeight = defaultPageHeight;
                     if (!floor && pageTop - pageHeight <= position)
                         return i;
 
@@ -173,8 +173,8 @@ namespace C1.Android.Viewer
             var flexViewer = FlexViewer;
             var document = flexViewer.DocumentSource;
             var zoom = flexViewer.PageWidthSmartScale;
-            Core.C1Size empty = flexViewer.LoadingPageSize;
-            var pageHeight = empty.Height * zoom;
+            Core.C1Size loadingPageSize = flexViewer.LoadingPageSize;
+            var pageHeight = loadingPageSize.Height * zoom;
             double spacing = flexViewer.PageSpacing * zoom;
             var padding = flexViewer.Padding;
             // DocumentSource must be set here; unlike PageCount, this path has no null check.
