@@ -28,7 +28,7 @@ namespace C1.Android.Viewer
         {
             SetWillNotDraw(false);
             // Hardware layers are used only from API 28 up; older versions draw in software.
-            if ((int) global::Android.OS.Build.VERSION.SdkInt >= 28)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.P)
                 SetLayerType(LayerType.Hardware, null);
             else
                 SetLayerType(LayerType.Software, null);

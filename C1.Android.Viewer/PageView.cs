@@ -18,7 +18,7 @@ namespace C1.Android.Viewer
             BorderAlignment = BorderAlignment.Inside;
             // Clearing the outline provider removes the elevation shadow outline, an API only
             // available from 21 on.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 this.OutlineProvider = null;
         }
 

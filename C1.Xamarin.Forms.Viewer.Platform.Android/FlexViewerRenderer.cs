@@ -152,7 +152,7 @@ namespace C1.Xamarin.Forms.Viewer.Platform.Android
 
             // Clearing the outline provider removes the page's outline and elevation shadow; done
             // only above API level 21.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt > 21)
+            if (global::Android.OS.Build.VERSION.SdkInt > global::Android.OS.BuildVersionCodes.Lollipop)
             {
                 cell.OutlineProvider = null;
             }

@@ -49,7 +49,7 @@ namespace Android.App
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { P = 28 }
+    public enum BuildVersionCodes { Lollipop = 21, P = 28 }
 
     public static class Build
     {
